@@ -1,6 +1,9 @@
 using System;
+using System.Collections.ObjectModel;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using Ninject;
 using CommonInstanceFactory.Adapters.Ninject;
 
@@ -44,5 +47,48 @@ namespace CommonInstanceFactory.Extensions.Wcf.Ninject
             var contractFactory = new NinjectInstanceFactory<TServiceType>(container);
             this.Description.Behaviors.Add(new InjectedServiceBehavior<TServiceType>(contractFactory));
         }
+    }
+
+    public static class ReflectionHelper
+    {
+        public static object CreateGenericInstance(Type genericType, Type typeArgument, object[] arguments) => Activator.CreateInstance(genericType.MakeGenericType(typeArgument), arguments);
+    }
+
+    public class InjectedServiceBehavior<TServiceType> : IServiceBehavior
+    {
+        private readonly IInstanceProvider instanceFactory;
+
+        public InjectedServiceBehavior(NinjectInstanceFactory<TServiceType> instanceFactory) => this.instanceFactory = instanceFactory;
+
+        public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters) { }
+
+        public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+            foreach (ChannelDispatcher channelDispatcher in serviceHostBase.ChannelDispatchers)
+            {
+                foreach (var endpointDispatcher in channelDispatcher.Endpoints)
+                {
+                    endpointDispatcher.DispatchRuntime.InstanceProvider = this.instanceFactory;
+                }
+            }
+        }
+
+        public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase) { }
+    }
+}
+
+namespace CommonInstanceFactory.Adapters.Ninject
+{
+    public class NinjectInstanceFactory<TInstance> : IInstanceProvider
+    {
+        private readonly IKernel container;
+
+        public NinjectInstanceFactory(IKernel container) => this.container = container;
+
+        public object GetInstance(InstanceContext instanceContext) => this.container.Get<TInstance>();
+
+        public object GetInstance(InstanceContext instanceContext, Message message) => this.container.Get<TInstance>();
+
+        public void ReleaseInstance(InstanceContext instanceContext, object instance) { }
     }
 }
