@@ -16,16 +16,15 @@ namespace CommonInstanceFactory.Extensions.Wcf.Ninject
         {
             // We need to get type information to create generic instances of our objects at runtime
             Type factoryType = typeof(NinjectInstanceFactory<>);
-            Type serviceContractType = serviceType;
             // The factory is closed over the concrete service type, not a contract interface, so
             // the container is asked for serviceType itself.
-            var contractFactory = ReflectionHelper.CreateGenericInstance(factoryType, serviceContractType, new object[] { container });
+            var contractFactory = ReflectionHelper.CreateGenericInstance(factoryType, serviceType, new object[] { container });
             // If either reflective construction yields null or a non-behavior, no behavior is
             // added and the host falls back to WCF's default instance creation.
             if (contractFactory != null)
             {
                 Type injectedServiceBehaviorType = typeof(InjectedServiceBehavior<>);
-                var behavior = ReflectionHelper.CreateGenericInstance(injectedServiceBehaviorType, serviceContractType, new object[] { contractFactory });
+                var behavior = ReflectionHelper.CreateGenericInstance(injectedServiceBehaviorType, serviceType, new object[] { contractFactory });
                 if (behavior is IServiceBehavior)
                 {
                     this.Description.Behaviors.Add((IServiceBehavior)behavior);
