@@ -18,13 +18,13 @@ namespace CommonInstanceFactory.Extensions.Wcf.Ninject
             Type factoryType = typeof(NinjectInstanceFactory<>);
             // The factory is closed over the concrete service type, not a contract interface, so
             // the container is asked for serviceType itself.
-            var contractFactory = ReflectionHelper.CreateGenericInstance(factoryType, serviceType, new object[] { container });
+            var instanceFactory = ReflectionHelper.CreateGenericInstance(factoryType, serviceType, new object[] { container });
             // If either reflective construction yields null or a non-behavior, no behavior is
             // added and the host falls back to WCF's default instance creation.
-            if (contractFactory != null)
+            if (instanceFactory != null)
             {
                 Type injectedServiceBehaviorType = typeof(InjectedServiceBehavior<>);
-                var behavior = ReflectionHelper.CreateGenericInstance(injectedServiceBehaviorType, serviceType, new object[] { contractFactory });
+                var behavior = ReflectionHelper.CreateGenericInstance(injectedServiceBehaviorType, serviceType, new object[] { instanceFactory });
                 if (behavior is IServiceBehavior)
                 {
                     this.Description.Behaviors.Add((IServiceBehavior)behavior);
@@ -43,8 +43,8 @@ namespace CommonInstanceFactory.Extensions.Wcf.Ninject
         public NinjectServiceHost(IKernel container, Type serviceType, params Uri[] baseAddresses)
             : base(serviceType, baseAddresses)
         {
-            var contractFactory = new NinjectInstanceFactory<TServiceType>(container);
-            this.Description.Behaviors.Add(new InjectedServiceBehavior<TServiceType>(contractFactory));
+            var instanceFactory = new NinjectInstanceFactory<TServiceType>(container);
+            this.Description.Behaviors.Add(new InjectedServiceBehavior<TServiceType>(instanceFactory));
         }
     }
 
